@@ -66,6 +66,21 @@ namespace SolmeTix.Extended.Android
             }
         }
 
+        /// <summary>
+        /// The view itself or its first descendant of type T in pre-order, or null.
+        /// </summary>
+        public static T FindViewByType<T>(this View self) where T : View
+        {
+            if (self is T found)
+            {
+                return found;
+            }
+
+            T result = null;
+            (self as ViewGroup)?.ForAllChildren<T>(view => result ??= view);
+            return result;
+        }
+
         public static void ForAllChildren<T>(this ViewGroup self, Action<T> action, bool recursive = true)
             where T : View
         {

@@ -361,6 +361,7 @@ namespace SolmeTix.Extended.Android
         public int? SelectorItemLayoutId;
         public int? SectionHeaderLayoutId;
         public int? SectionFooterLayoutId;
+        public int? DateTimePickerStyle;
         
         public BindingParameters(View view)
         {
