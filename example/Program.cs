@@ -2,6 +2,7 @@ using System;
 using Android.Host;
 using Android.Views;
 using SolmeTix.Extended.Android;
+using SolmeTix;
 using SolmeTix.Extended.Core;
 
 namespace ExampleApp;
