@@ -449,8 +449,8 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
             fragmentManager.PopBackStack();
         }
         
-        // All pages go into one transaction; each gets its own entry, so going back pops them one
-        // by one in reverse order.
+        // Each page goes into a transaction of its own (one transaction makes one back stack
+        // entry), so each gets its own entry and going back pops them one by one in reverse order.
         for (int i = 0; i < viewInfos.Length; i++)
         {
             var viewModelType = viewInfos[i].ViewModelType;
@@ -465,6 +465,12 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
             if (navParams.HasFlag(NavParams.OnCloseCurrent))
             {
                 transaction.AddToBackStack(vmName);
+            }
+
+            if (i < viewInfos.Length - 1)
+            {
+                transaction.CommitAllowingStateLoss();
+                transaction = fragmentManager.BeginTransaction();
             }
         }
         
