@@ -118,7 +118,7 @@ namespace SolmeTix.Extended.Android
 
             public byte[] GetByteArray(string key, byte[] defaultValue = null)
             {
-                return _intent.GetByteArrayExtra(BuildKey(key));
+                return _intent.GetByteArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public double GetDouble(string key, double defaultValue = 0)
@@ -128,7 +128,7 @@ namespace SolmeTix.Extended.Android
 
             public double[] GetDoubleArray(string key, double[] defaultValue = null)
             {
-                return _intent.GetDoubleArrayExtra(BuildKey(key));
+                return _intent.GetDoubleArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public T GetEnum<T>(string key, T defaultValue = default(T)) where T : struct
@@ -146,7 +146,7 @@ namespace SolmeTix.Extended.Android
 
             public float[] GetFloatArray(string key, float[] defaultValue = null)
             {
-                return _intent.GetFloatArrayExtra(BuildKey(key));
+                return _intent.GetFloatArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public int GetInt32(string key, int defaultValue = 0)
@@ -156,7 +156,7 @@ namespace SolmeTix.Extended.Android
 
             public int[] GetInt32Array(string key, int[] defaultValue = null)
             {
-                return _intent.GetIntArrayExtra(BuildKey(key));
+                return _intent.GetIntArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public long GetInt64(string key, long defaultValue = 0)
@@ -166,17 +166,17 @@ namespace SolmeTix.Extended.Android
 
             public long[] GetInt64Array(string key, long[] defaultValue = null)
             {
-                return _intent.GetLongArrayExtra(BuildKey(key));
+                return _intent.GetLongArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public string GetString(string key, string defaultValue = null)
             {
-                return _intent.GetStringExtra(BuildKey(key));
+                return _intent.GetStringExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public string[] GetStringArray(string key, string[] defaultValue = null)
             {
-                return _intent.GetStringArrayExtra(BuildKey(key));
+                return _intent.GetStringArrayExtra(BuildKey(key)) ?? defaultValue;
             }
 
             public void SetAsJson(string key, object value)
