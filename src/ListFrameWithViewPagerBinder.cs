@@ -120,6 +120,10 @@ namespace SolmeTix.Extended.Android
 
 			public override int Count => _fragments.Length;
 
+			// The fragments are rebuilt when the data source changes, so none of the pager's pages
+			// keeps its position.
+			public override int GetItemPosition(Object @object) => PositionNone;
+
 			public override AndroidX.Fragment.App.Fragment GetItem(int position)
 			{
 				return _fragments[position];
