@@ -14,6 +14,8 @@
 //                                        restarts a stopped one). Stop saves its instance state.
 //   PressBack()                          cancels the shown dialog if it is cancelable, else calls the top
 //                                        activity's OnBackPressed().
+//   PressUp()                            taps the up arrow of the top activity's action bar (shown after
+//                                        SetDisplayHomeAsUpEnabled(true)): OnOptionsItemSelected(home).
 //   Recreate(activity)                   a configuration change: pause, stop, OnSaveInstanceState,
 //                                        destroy, then a new instance of the same type with the same
 //                                        intent: OnCreate(state), OnStart, OnRestoreInstanceState(state),
@@ -27,7 +29,10 @@
 //   SoftKeyboardShown                    whether the soft keyboard is up.
 //   InjectResource(type, name, content)  adds or overrides a resource (layout/menu XML text, string
 //                                        value) until Reset; returns its id.
-//   ScreenWidth, ScreenHeight, Density, KeyboardHeight: 1080 x 1920 px, 2.0, keyboard 40% (768 px).
+//   ScreenOff()                          the user turns the screen off: the top activity is stopped and
+//                                        the SCREEN_OFF broadcast is delivered (Resume turns it back on).
+//   ScreenWidth, ScreenHeight, Density, KeyboardHeight: 1080 x 1920 px, 2.0, keyboard 40% (768 px);
+//                                        KeyboardHeight may be set (another keyboard) until Reset.
 // Starting or finishing an activity from outside any device event happens at once; from inside one
 // (a lifecycle method, a click handler) it happens right after that event, as on Android.
 using System;
@@ -46,7 +51,8 @@ namespace Android.Host
 {
     public static class Device
     {
-        public const int ScreenWidth = 1080, ScreenHeight = 1920, KeyboardHeight = 768;
+        public const int ScreenWidth = 1080, ScreenHeight = 1920;
+        public static int KeyboardHeight { get; set; } = 768;
         public const float Density = 2.0f;
 
         static Application _app;
@@ -94,14 +100,16 @@ namespace Android.Host
             MainActivityType = null;
             PackageName = null;
             _stack.Clear(); _dialogs.Clear(); _toasts.Clear(); _receivers.Clear(); _queue.Clear();
-            _imm = null; _keyboardWindow = null; _busy = 0; _draining = false;
+            _imm = null; _keyboardWindow = null; _busy = 0; _draining = false; KeyboardHeight = 768;
             Resources.ResetShared();
         }
 
         public static void Pause() => Run(() => { if (TopActivity is Activity a && a.State == 3) PauseActivity(a); });
         public static void Stop() => Run(() => { if (TopActivity is Activity a) StopActivity(a); });
         public static void Resume() => Run(() => { if (TopActivity is Activity a) ResumeActivity(a); });
+        public static void ScreenOff() => Run(() => { if (TopActivity is Activity a) StopActivity(a); SendBroadcast(new Intent(Intent.ActionScreenOff)); });
         public static void PressBack() => Run(() => { if (ShownDialog is Dialog d) d.OnBackPressed(); else TopActivity?.OnBackPressed(); });
+        public static void PressUp() => Run(() => { if (TopActivity is AndroidX.AppCompat.App.AppCompatActivity a && (a.SupportActionBar?.DisplayOptions & AndroidX.AppCompat.App.ActionBar.DisplayHomeAsUp) > 0) a.OnOptionsItemSelected(new MenuItemImpl { ItemId = global::Android.Resource.Id.Home }); });
         public static void Recreate(Activity activity) => Schedule(() => RecreateNow(activity));
         public static void RunPending() => Run(() => { });
         public static int InjectResource(string type, string name, string content) => ResourceTable.Inject(type, name, content);

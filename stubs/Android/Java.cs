@@ -95,8 +95,8 @@ namespace Java.Lang
 
         internal static string JavaName(System.Type t) => t.GetCustomAttribute<RegisterAttribute>(false)?.Name.Replace('/', '.') ?? (t.Namespace ?? "").ToLowerInvariant() + "." + t.Name;
 
-        // Java names from [Register] on the types of every loaded assembly; unregistered types by
-        // "lower.cased.namespace.TypeName", as Xamarin's build rewrites managed names in layouts.
+        // Java names from [Register] on the types of every loaded assembly; as Xamarin's build rewrites
+        // managed names in layouts, also "Managed.Namespace.Type" and "lower.cased.namespace.Type".
         internal static System.Type Find(string name)
         {
             lock (Names)
@@ -111,6 +111,7 @@ namespace Java.Lang
                     {
                         if (type.GetCustomAttribute<RegisterAttribute>(false) is RegisterAttribute r) Names[r.Name.Replace('/', '.')] = type;
                         else if (type.Namespace != null && !type.IsNested) Names.TryAdd(JavaName(type), type);
+                        if (type.FullName != null) Names.TryAdd(type.FullName, type);
                     }
                 }
                 return Names.TryGetValue(name, out t) ? t : null;
