@@ -1,9 +1,8 @@
 using System;
 using Android.Host;
 using Android.Views;
-using SolmeTix.Extended.Android;
 using SolmeTix;
-using SolmeTix.Extended.Core;
+using SolmeTix.Extended.Android;
 
 namespace ExampleApp;
 
