@@ -15,7 +15,7 @@ using JObject = Java.Lang.Object;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, FirstUser = 1 }
     [Flags] public enum PopBackStackFlags { Inclusive = 1 }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -92,8 +92,6 @@ namespace Android.App
             name == LayoutInflaterService ? _inflater ??= LayoutInflater.From(BaseContext).CloneInContext(this) : base.GetSystemService(name);
 
         public void SetContentView(View view) => Window.SetContentView(view);
-        public void SetContentView(int layoutResID) => Window.SetContentView(LayoutInflater.Inflate(layoutResID, null));
-        public T FindViewById<T>(int id) where T : View => (T)Window.FindViewById(id);
         public void RunOnUiThread(Action action) => action();
 
         public override void StartActivity(Intent intent) => StartActivityForResult(intent, -1, null);
@@ -103,7 +101,6 @@ namespace Android.App
         public virtual void Finish() { if (!Finishing) { Finishing = true; Device.Finish(this); } }
         public virtual void FinishAfterTransition() => Finish();
         public virtual void FinishAndRemoveTask() => Device.FinishTask();
-        public virtual void Recreate() => Device.Recreate(this);
 
         public virtual void InvalidateOptionsMenu()
         {

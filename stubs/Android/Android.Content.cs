@@ -35,7 +35,6 @@ namespace Android.Content
             : serviceClass?.Type == typeof(LayoutInflater) ? GetSystemService(LayoutInflaterService) : null;
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => Device.RegisterReceiver(this, receiver, filter);
         public void UnregisterReceiver(BroadcastReceiver receiver) => Device.UnregisterReceiver(receiver);
-        public void SendBroadcast(Intent intent) => Device.SendBroadcast(intent);
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => Resources.ObtainAttributes(set, attrs);
     }
 
@@ -82,12 +81,11 @@ namespace Android.Content
     {
         public ComponentName(Context pkg, Type cls) { Type = cls; }
         internal Type Type { get; }
-        public string ClassName => Java.Lang.Class.JavaName(Type);
     }
 
     [Flags]
     public enum ActivityFlags { ClearTask = 0x8000, NoAnimation = 0x10000, ClearTop = 0x4000000, NewTask = 0x10000000, NoHistory = 0x40000000 }
-    public enum TrimMemory { RunningModerate = 5, RunningLow = 10, RunningCritical = 15, UiHidden = 20, Background = 40, Moderate = 60, Complete = 80 }
+    public enum TrimMemory { RunningLow = 10, UiHidden = 20 }
 
     [Register("android.content.Intent")]
     public class Intent : JObject
@@ -105,7 +103,6 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         // A copy of the extras; null while none was put.
         public Bundle Extras => _extras == null ? null : new Bundle(_extras);
-        public bool HasExtra(string name) => _extras?.ContainsKey(name) == true;
 
         Intent Put(string name, object value) { (_extras ??= new Bundle()).Set(name, value); return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);
@@ -145,7 +142,6 @@ namespace Android.Content
     {
         readonly HashSet<string> _actions = new();
         public IntentFilter() { }
-        public IntentFilter(string action) { _actions.Add(action); }
         public void AddAction(string action) => _actions.Add(action);
         public bool HasAction(string action) => _actions.Contains(action);
     }
@@ -156,10 +152,10 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    public interface IDialogInterface { void Cancel(); void Dismiss(); }
+    public interface IDialogInterface { }
     public interface IDialogInterfaceOnDismissListener { void OnDismiss(IDialogInterface dialog); }
     public interface IDialogInterfaceOnCancelListener { void OnCancel(IDialogInterface dialog); }
-    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
+    public enum DialogButtonType { Positive = -1, Negative = -2 }
 
     public class DialogClickEventArgs : EventArgs
     {
@@ -173,8 +169,8 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     [Flags]
-    public enum ConfigChanges { Keyboard = 0x10, KeyboardHidden = 0x20, Orientation = 0x80, ScreenSize = 0x400 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ConfigChanges { KeyboardHidden = 0x20, Orientation = 0x80, ScreenSize = 0x400 }
+    public enum ScreenOrientation { Portrait = 1 }
     public enum Permission { Denied = -1, Granted = 0 }
 
     [Register("android.content.pm.PackageManager")]
@@ -194,7 +190,7 @@ namespace Android.Content.PM
 namespace Android.OS
 {
     public interface IBinder { }
-    public enum BuildVersionCodes { P = 28, Q = 29, R = 30, S = 31, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { P = 28, UpsideDownCake = 34 }
 
     public static class Build
     {
@@ -212,10 +208,8 @@ namespace Android.OS
         public Bundle() { }
         public Bundle(Bundle b) { if (b != null) foreach (var kv in b._map) _map[kv.Key] = kv.Value; }
 
-        public int Size() => _map.Count;
         public ICollection<string> KeySet() => _map.Keys.ToList();
         public bool ContainsKey(string key) => key != null && _map.ContainsKey(key);
-        public void Remove(string key) { if (key != null) _map.Remove(key); }
         internal void Set(string key, object value) => _map[key ?? ""] = value;
         internal T Get<T>(string key, T def) => key != null && _map.TryGetValue(key, out var v) && v is T t ? t : def;
 

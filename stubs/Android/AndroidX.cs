@@ -49,7 +49,6 @@ namespace AndroidX.AppCompat.App
         internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) { Toolbar = toolbar; }
         public int DisplayOptions { get; set; } = DisplayShowTitle;
         public bool IsHomeButtonEnabled { get; private set; }
-        public string Title { get => Toolbar.Title; set => Toolbar.Title = value; }
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayOptions = showHomeAsUp ? DisplayOptions | DisplayHomeAsUp : DisplayOptions & ~DisplayHomeAsUp;
         public void SetHomeButtonEnabled(bool enabled) => IsHomeButtonEnabled = enabled;
     }
@@ -84,12 +83,9 @@ namespace AndroidX.AppCompat.App
             public Context Context { get; }
             public Builder SetTitle(string title) { _title = title; return this; }
             public Builder SetMessage(string message) { _message = message; return this; }
-            public Builder SetIcon(int iconId) => this;
-            public Builder SetCancelable(bool cancelable) { _cancelable = cancelable; return this; }
             Builder Btn(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler) { _buttons[(int)which] = (text, handler); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Btn(DialogButtonType.Positive, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Btn(DialogButtonType.Negative, text, handler);
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Btn(DialogButtonType.Neutral, text, handler);
             public AlertDialog Create()
             {
                 var d = new AlertDialog(Context) { Title = _title, Message = _message };
@@ -97,7 +93,6 @@ namespace AndroidX.AppCompat.App
                 d.SetCancelable(_cancelable);
                 return d;
             }
-            public AlertDialog Show() { var d = Create(); d.Show(); return d; }
         }
     }
 }
@@ -173,7 +168,6 @@ namespace AndroidX.Fragment.App
         public View View { get; private set; }
         public Fragment ParentFragment { get; private set; }
         public FragmentManager ChildFragmentManager => _child ??= new FragmentManager(null, this) { HostLevel = State };
-        public FragmentManager FragmentManager => Manager;
         public int Id { get; internal set; }
         public string Tag { get; internal set; }
         public bool IsAdded => _host != null && Added;
@@ -254,7 +248,7 @@ namespace AndroidX.Fragment.App
     [Register("androidx.fragment.app.DialogFragment")]
     public class DialogFragment : Fragment, IDialogInterfaceOnDismissListener, IDialogInterfaceOnCancelListener
     {
-        public const int StyleNormal = 0, StyleNoTitle = 1;
+        public const int StyleNoTitle = 1;
         bool _dismissed = true, _shownByMe, _viewDestroyed, _cancelable = true;
         public DialogFragment() { }
         protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -501,7 +495,6 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Add(Fragment fragment, string tag) => Do(Op.Add, fragment, 0, tag);
         public FragmentTransaction Remove(Fragment fragment) => Do(Op.Remove, fragment);
         public FragmentTransaction Hide(Fragment fragment) => Do(Op.Hide, fragment);
-        public FragmentTransaction Show(Fragment fragment) => Do(Op.Show, fragment);
         public FragmentTransaction AddToBackStack(string name) { _toBackStack = true; Name = name; return this; }
 
         int Commit(bool allowStateLoss)
@@ -573,7 +566,6 @@ namespace AndroidX.Fragment.App
             _cur = null;
             t?.CommitNowAllowingStateLoss();
         }
-        public override bool IsViewFromObject(View view, JObject obj) => ((Fragment)obj).View == view;
     }
 }
 
@@ -591,7 +583,6 @@ namespace AndroidX.ViewPager.Widget
         public virtual JObject InstantiateItem(ViewGroup container, int position) => throw new Java.Lang.UnsupportedOperationException("Required method instantiateItem was not overridden");
         public virtual void DestroyItem(ViewGroup container, int position, JObject obj) => throw new Java.Lang.UnsupportedOperationException("Required method destroyItem was not overridden");
         public virtual void FinishUpdate(ViewGroup container) { }
-        public abstract bool IsViewFromObject(View view, JObject obj);
         public virtual int GetItemPosition(JObject obj) => PositionUnchanged;
         public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
         public virtual void NotifyDataSetChanged() => Pager?.DataSetChanged();
@@ -606,7 +597,6 @@ namespace AndroidX.ViewPager.Widget
         int _cur;
         bool _posted;
         readonly List<(int pos, JObject obj)> _items = new();
-        public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public event EventHandler<PageSelectedEventArgs> PageSelected;
         public int OffscreenPageLimit { get; set; } = 1;
@@ -688,7 +678,6 @@ namespace AndroidX.RecyclerView.Widget
         public const int Horizontal = 0, Vertical = 1;
         LayoutManager _layout;
         public RecyclerView(Context context) : base(context) { }
-        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public LayoutManager GetLayoutManager() => _layout;
         public void SetLayoutManager(LayoutManager layout) => _layout = layout;
         public abstract class LayoutManager : JObject { }

@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Constructor, Inherited = false)]
     public sealed class RegisterAttribute : Attribute
@@ -37,7 +37,6 @@ namespace Java.Lang
 
         public static explicit operator Object[](Object value) => value == null ? null : ((JavaArray)value).Items;
         public static implicit operator Object(Object[] value) => value == null ? null : new JavaArray(value);
-        public static explicit operator int(Object value) => value is Integer i ? i.IntValue() : throw new InvalidCastException();
     }
 
     internal sealed class JavaArray : Object { public readonly Object[] Items; public JavaArray(Object[] items) { Items = items; } }
@@ -59,15 +58,10 @@ namespace Java.Lang
     {
         readonly int _value;
         public Integer(int value) { _value = value; }
-        public int IntValue() => _value;
-        public static Integer ValueOf(int i) => new Integer(i);
         // Java's parse: an optional sign and decimal digits only.
         public static Integer ValueOf(string s) =>
             s != null && System.Text.RegularExpressions.Regex.IsMatch(s, @"^[+-]?[0-9]+$") && int.TryParse(s, out var v) ? new Integer(v) : throw new NumberFormatException("For input string: \"" + s + "\"");
         public static explicit operator int(Integer value) => value._value;
-        public override string ToString() => _value.ToString();
-        public override bool Equals(object obj) => obj is Integer i && i._value == _value;
-        public override int GetHashCode() => _value;
     }
 
     [Register("java.lang.Class")]
@@ -169,7 +163,7 @@ namespace Java.Util
 
 namespace Java.IO
 {
-    public class IOException : Java.Lang.Exception { public IOException(string m = null) : base(m) { } }
+    public class IOException : Java.Lang.Exception { }
 }
 
 namespace Org.XmlPull.V1

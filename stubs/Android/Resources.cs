@@ -6,7 +6,7 @@
 // attr=1, drawable=2, layout=3, menu=4, id=5, string=6, style=7 (others after, alphabetically) and the
 // names of a type sorted ordinally. Framework ids are Android's (android.R.id.home = 16908332, ...).
 // GetLayout gives an XmlReader whose "@+id/x", "@id/x", "@type/x" values read "@<decimal id>", as
-// compiled resource XML does. Screen: 1080 x 1920 px, density 2.0 (320 dpi).
+// compiled resource XML does. Display metrics: density 2.0 (320 dpi).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,11 +32,6 @@ namespace Android.Util
 {
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string PositionDescription { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceURI, string name);
     }
 
     // A snapshot of the attributes of the reader's current element (none when it is not on an element).
@@ -53,10 +48,7 @@ namespace Android.Util
             r.MoveToElement();
         }
 
-        public int AttributeCount => _a.Count;
         public string PositionDescription { get; }
-        public string GetAttributeName(int index) => _a[index].name;
-        public string GetAttributeValue(int index) => _a[index].value;
         public string GetAttributeValue(string namespaceURI, string name) => _a.FirstOrDefault(x => x.local == name && (namespaceURI == null ? x.ns == "" : x.ns == namespaceURI)).value;
 
         internal string Android(string local) => _a.FirstOrDefault(x => x.local == local && (x.ns == AndroidNs || x.ns == "")).value;
@@ -69,7 +61,7 @@ namespace Android.Util
         public static IAttributeSet AsAttributeSet(XmlReader parser) => new AttributeSet(parser);
     }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
+    public enum ComplexUnitType { Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
     public enum DataType { Null = 0, Reference = 1, String = 3, IntDec = 16, IntBoolean = 18 }
 
     [Register("android.util.TypedValue")]
@@ -97,26 +89,18 @@ namespace Android.Util
         public float Density { get; set; } = Host.Device.Density;
         public int DensityDpi { get; set; } = (int)(Host.Device.Density * 160);
         public float ScaledDensity { get; set; } = Host.Device.Density;
-        public int WidthPixels { get; set; } = Host.Device.ScreenWidth;
-        public int HeightPixels { get; set; } = Host.Device.ScreenHeight;
     }
 }
 
 namespace Android.Content.Res
 {
-    public enum HardKeyboardHidden { Undefined = 0, No = 1, Yes = 2 }
-    public enum KeyboardHidden { Undefined = 0, No = 1, Yes = 2 }
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum HardKeyboardHidden { Yes = 2 }
+    public enum KeyboardHidden { No = 1, Yes = 2 }
 
     [Register("android.content.res.Configuration")]
     public sealed class Configuration : JObject
     {
-        public Configuration() { }
-        public Orientation Orientation { get; set; }
         public HardKeyboardHidden HardKeyboardHidden { get; set; }
-        public KeyboardHidden KeyboardHidden { get; set; }
-        // A phone without a hardware keyboard, in portrait.
-        internal static Configuration DeviceDefault() => new() { Orientation = Orientation.Portrait, HardKeyboardHidden = HardKeyboardHidden.Yes, KeyboardHidden = KeyboardHidden.No };
     }
 
     [Register("android.content.res.Resources")]
@@ -128,7 +112,6 @@ namespace Android.Content.Res
 
         internal Resources() { }
         public DisplayMetrics DisplayMetrics { get; } = new();
-        public Configuration Configuration { get; } = Configuration.DeviceDefault();
 
         public int GetIdentifier(string name, string defType, string defPackage)
         {
@@ -190,12 +173,8 @@ namespace Android.Content.Res
         bool _recycled;
         internal TypedArray(string[] values) { _v = values; }
 
-        public int Length() => _v.Length;
         public bool HasValue(int index) => _v[index] != null;
         public string GetString(int index) => _v[index] == null ? null : Resources.Shared.ResolveText(_v[index]);
-        public int GetResourceId(int index, int defValue) => _v[index] is string s && Resources.Shared.ResolveReference(s, null) is var id && id != 0 ? id : defValue;
-        public int GetInt(int index, int defValue) => _v[index] is string s ? (s.StartsWith("0x") && int.TryParse(s[2..], System.Globalization.NumberStyles.HexNumber, null, out var h) ? h : int.TryParse(s, out var i) ? i : defValue) : defValue;
-        public bool GetBoolean(int index, bool defValue) => _v[index] is string s && bool.TryParse(s, out var b) ? b : defValue;
 
         public bool GetValue(int index, TypedValue outValue)
         {

@@ -101,15 +101,9 @@ namespace SolmeTix.Extended.Core
     {
         private Title _title = new Title();
 
-        // Binding of the page to an activity is skipped while it is null.
         public Title Title
         {
             get => _title;
-            protected set
-            {
-                _title = value;
-                FirePropertyChanged(nameof(Title));
-            }
         }
 
         // Instance tag for GoBackTo / GoBackToAndShowView.
@@ -172,8 +166,6 @@ namespace SolmeTix.Extended.Core
 
         public int MemoryWarningsCount { get; private set; }
 
-        public event Action MemoryWarning;
-
         // True when the application went to the background, false when it came back.
         public virtual void SetHidden(bool hidden)
         {
@@ -185,7 +177,6 @@ namespace SolmeTix.Extended.Core
         public virtual void OnMemoryWarning()
         {
             MemoryWarningsCount++;
-            MemoryWarning?.Invoke();
         }
     }
 
@@ -235,11 +226,6 @@ namespace SolmeTix.Extended.Core
 
     public enum EditorRequestType
     {
-        Next,
-        Done,
-        Search,
-        Send,
-        Go,
     }
 
     public interface IKeyboardFrame : IFrame, INotifyPropertyChanged
@@ -253,9 +239,7 @@ namespace SolmeTix.Extended.Core
 
     public enum ItemPositionEnum
     {
-        Single,
         First,
-        Middle,
         Last,
     }
 }

@@ -44,11 +44,6 @@ namespace SolmeTix.Extended.Core
         Positive,
         Negative,
         Canceled,
-        Acepted,
-        Denied,
-        Ok,
-        Cancel,
-        NotAnswered,
     }
 
     // Callers await the result; Close ends the notification early.
@@ -79,7 +74,6 @@ namespace SolmeTix.Extended.Core
             public NotificationResult Result { get; init; }
             public ExtendedPageVM PageVM { get; init; }
             public string Message { get; init; }
-            public string Title { get; init; }
         }
 
         private static readonly List<DialogResultEntry> _dialogResults = new List<DialogResultEntry>();
@@ -93,7 +87,7 @@ namespace SolmeTix.Extended.Core
         public static void LogDialogResult(NotificationResult result, ExtendedPageVM pageVM, string message, string title)
         {
             lock (_dialogResults)
-                _dialogResults.Add(new DialogResultEntry { Result = result, PageVM = pageVM, Message = message, Title = title });
+                _dialogResults.Add(new DialogResultEntry { Result = result, PageVM = pageVM, Message = message });
             Log.Message($"Dialog \"{title}\" / \"{message}\" on {pageVM?.GetType().Name ?? "no page"}: {result}");
         }
     }

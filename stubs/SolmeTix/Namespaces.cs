@@ -47,11 +47,3 @@ namespace System.TaskExtensionMethods
     {
     }
 }
-
-namespace System.TaskExtentionMethods
-{
-    // Target of the older twins' `using Void = System.TaskExtentionMethods.Void;`.
-    public struct Void
-    {
-    }
-}
