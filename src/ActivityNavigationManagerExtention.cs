@@ -283,7 +283,7 @@ namespace SolmeTix.Extended.Android
 			if (atvt == null)
 			{
 				// Without the target alive, the new page is started and the current screen closed.
-				this.StartActivity<NEW_PAGE_TYPE>(NavParams.ExistingInstance, null, inflateBundle, animated);
+				this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : NavParams.ExistingInstance, null, inflateBundle, animated);
 
 				if (current != null && !current.IsFinishing)
 					current.Finish();
@@ -293,7 +293,7 @@ namespace SolmeTix.Extended.Android
 
 			var prevActivities = BindableApplication.GetActivitiesAfterOf(atvt);
 
-			this.StartActivity<NEW_PAGE_TYPE>(NavParams.ExistingInstance, null, inflateBundle, animated);
+			this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : NavParams.ExistingInstance, null, inflateBundle, animated);
 
 			for (int i = 0; i < prevActivities.Length; i++)
 			{

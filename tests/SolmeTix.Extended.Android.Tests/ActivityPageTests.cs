@@ -273,6 +273,8 @@ public class ActivityNavigationTests : DeviceTest
         Assert.Equal("Main ActProbe ActProbe", Pages);
         Nav.GoBackToAndShowView<MainPageVM, DetailsPageVM>(true);
         Assert.Equal("Main Details", Pages);
+        Nav.ShowView<ActProbePageVM>();
+        Assert.Equal("Main Details ActProbe", Pages);
         Nav.GoBackToRootAndShowView<ActProbePageVM>(true);
         Assert.Equal("Main ActProbe", Pages);
         Nav.ShowView<DetailsPageVM>();
