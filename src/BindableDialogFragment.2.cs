@@ -167,7 +167,7 @@ namespace SolmeTix.Extended.Android
                 return;
             }
 
-            var viewModel = ViewModel ?? (ViewModel = CreateViewModel());
+            var viewModel = ViewModel ?? (_viewModel = CreateViewModel());
 
             // Arguments are applied before binding and saved state after it, so restored values
             // are applied last.

@@ -71,7 +71,7 @@ namespace SolmeTix.Extended.Android
 				return notification;
 			}
 
-			var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this.Activity)
+			var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this.Context)
 					.SetTitle(title)
 					.SetMessage(message)
 					.SetPositiveButton(acceptButtonTitle ?? this.Context.Resources?.GetString(global::Android.Resource.String.Yes), (s, e) =>
@@ -102,7 +102,7 @@ namespace SolmeTix.Extended.Android
 			}
 
 			// A toast needs no dismissal, so the notification is completed as soon as it is shown.
-			global::Android.Widget.Toast.MakeText(Activity, message, ToastLength.Long)?.Show();
+			global::Android.Widget.Toast.MakeText(Context, message, ToastLength.Long)?.Show();
 
 			notification.Awaiter.SetResult(new Void());
 
@@ -122,7 +122,7 @@ namespace SolmeTix.Extended.Android
 				return notification;
 			}
 
-			var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this.Activity)
+			var alert = new AndroidX.AppCompat.App.AlertDialog.Builder(this.Context)
 					.SetTitle(title)
 					.SetMessage(message)
 					.SetPositiveButton(acceptButtonTitle ?? this.Context.Resources?.GetString(global::Android.Resource.String.Yes), (s, e) =>

@@ -163,6 +163,11 @@ public class FragmentPageTests : DeviceTest
         vm.Message.Text = "edited";
         dialog.BindVM();
         Assert.Equal("edited", vm.Message.Text);
+
+        var probe = (ActProbePageVM)ShowDialog<ActProbePageVM>(b => b.SetString("S", "hi")).ViewModel;
+        Assert.Equal(["pass hi0", "resume"], probe.Calls);
+        Device.Recreate(Host);
+        Assert.Equal("saved hi", ((ActProbePageVM)((BindableDialogFragment)Fm.FindFragmentByTag("ActProbe")).ViewModel).Note.Text);
     }
 
     [Fact]

@@ -28,6 +28,17 @@ public class InteractHostActivity : BindableActivity<InteractHostPageVM>
     }
 }
 
+// A plain host activity: one container, no page view model.
+[Activity]
+public class PlainHostActivity : AndroidX.AppCompat.App.AppCompatActivity
+{
+    protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+    {
+        base.OnCreate(savedInstanceState);
+        SetContentView(new FrameLayout(this) { Id = 7 });
+    }
+}
+
 public class InteractionTests : DeviceTest
 {
     private static ISimpleInteractions OnMainPage(out ExtendedPageVM viewModel)
@@ -82,6 +93,25 @@ public class InteractionTests : DeviceTest
 
         Assert.Equal(NotificationResult.Negative, Done(notification));
         Assert.Same(fragment.ViewModel, Analytics.DialogResults.Last().PageVM);
+    }
+
+    [Fact]
+    public void AFragmentPageOnAPlainHostShowsErrorsAndToastsOnThatHost()
+    {
+        StartApp(typeof(PlainHostActivity));
+        var host = (AndroidX.AppCompat.App.AppCompatActivity)Device.TopActivity;
+        var fragment = new BindableFragment<DetailsPageVM>();
+        host.SupportFragmentManager.BeginTransaction().Add(7, fragment, "f").Commit();
+        Device.RunPending();
+        var interactions = fragment.ViewModel.As<ISimpleInteractions>();
+
+        interactions.ShowFastNotification("Saved");
+        Assert.Same(host, Device.LastToast.Context);
+        interactions.ShowWarning("Careful");
+        interactions.ShowError("Failed");
+        host.Finish();
+        Device.RunPending();
+        Assert.Null(Device.ShownDialog);
     }
 
     [Fact]
