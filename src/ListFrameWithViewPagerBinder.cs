@@ -21,9 +21,8 @@ namespace SolmeTix.Extended.Android
 
 			// The adapter must be attached before the initial selection sets CurrentItem.
 			OnDataSourceChanged();
-			OnSelectedItemIndexesChanged();
-
 			View.PageSelected += OnPageSelected;
+			OnSelectedItemIndexesChanged();
 		}
 
 		private void OnDataSourceChanged()

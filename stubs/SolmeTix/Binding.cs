@@ -85,10 +85,11 @@ namespace SolmeTix
             }
         }
 
-        // Controllers are unbound in reverse order; an unbound view is a no-op.
+        // An IUnbindable view unbinds itself; controllers are unbound in reverse order; an unbound view is a no-op.
         public static void Unbind(object view)
         {
             if (view == null) return;
+            (view as IUnbindable)?.Unbind();
             Binding binding;
             lock (Sync)
             {

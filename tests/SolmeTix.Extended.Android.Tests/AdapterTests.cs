@@ -105,6 +105,8 @@ public class AdapterTests : DeviceTest
         Assert.Same(second.Name, FrameBinder.GetBindedFrame(name));
         Assert.Empty(FrameBinder.GetBindedViews(first.Name));
         Assert.Equal(ItemPositionEnum.Last, cell.Linker.ExtraParameters["ItemPosition"]);
+        adapter.BindCellView(new CellBindingArgs { Cell = cell, Item = new ExtendedItemVM() });
+        Assert.Null(FrameBinder.GetBindedFrame(name));
 
         var header = (BindableView)adapter.CreateSectionHeaderView("A");
         adapter.BindSectionHeaderView(header, "A");
@@ -129,8 +131,10 @@ public class AdapterTests : DeviceTest
         Assert.Equal(3, pager.Adapter.Count);
         Assert.Equal("Two", pager.Adapter.GetPageTitleFormatted(1).ToString());
 
-        pages.SelectedItemsIndexes = [2];
+        int[] chosen = [2];
+        pages.SelectedItemsIndexes = chosen;
         Assert.Equal(2, pager.CurrentItem);
+        Assert.Same(chosen, pages.SelectedItemsIndexes);
         pager.CurrentItem = 1;
         Assert.Equal(new[] { 1 }, pages.SelectedItemsIndexes);
 
@@ -138,6 +142,8 @@ public class AdapterTests : DeviceTest
         Assert.All(pages.DataSource, vm => Assert.NotEmpty(FrameBinder.GetBindedViews(vm)));
         activity.Finish();
         Assert.All(pages.DataSource, vm => Assert.Empty(FrameBinder.GetBindedViews(vm)));
+        pager.CurrentItem = 0;
+        Assert.Equal(new[] { 1 }, pages.SelectedItemsIndexes);
     }
 
     [Fact]
