@@ -47,6 +47,8 @@ public class ViewFrameLinker
         foreach (var link in _links)
         {
             FrameBinder.Unbind(link.View);
+            link.View.SetPageView(null);
+            link.View.SetParentView(null);
         }
     }
 

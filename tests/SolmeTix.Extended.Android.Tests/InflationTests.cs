@@ -174,6 +174,8 @@ public class InflationTests : DeviceTest
             Assert.Equal((page, page), (common.Page, own.Page));
         }
         Assert.Equal(new IFrame[] { vm, fragment.ViewModel, vm }, [fragment.ViewModel.WeakParent, child.ViewModel.WeakParent, dialog.ViewModel.WeakParent]);
+        (fragment.ViewModel, dialog.ViewModel) = (new InflationSubPageVM(), new InflationSubPageVM());
+        Assert.Equal(new IFrame[] { vm, vm }, [fragment.ViewModel.WeakParent, dialog.ViewModel.WeakParent]);
         var extension = vm.As<InflationExt>();
         activity.Finish();
         Assert.True(extension.CleanedUp);
