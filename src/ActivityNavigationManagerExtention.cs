@@ -204,7 +204,7 @@ namespace SolmeTix.Extended.Android
 			// With ExistingInstance and a current screen whose view model is exactly T, arguments
 			// are passed to it and no activity is started.
 			if (navParams.HasFlag(NavParams.ExistingInstance) && currentAs != null
-				&& currentAs.ViewModel.GetType() == type)
+				&& currentAs.ViewModel?.GetType() == type)
 			{
 				currentAs.ViewModel.PassArguments(bundle);
 				return;
@@ -265,7 +265,8 @@ namespace SolmeTix.Extended.Android
 			where T : ExtendedPageVM, new()
 		{
 			var activity = BindableApplication.FirstAliveActivity;
-			this.ShowView<T>(addToBackStack ? NavParams.AddToStack : NavParams.ExistingInstance, transitionStyle, inflateBundle, animated);
+			// The current screen is finished below, so it is never reused for T.
+			this.ShowView<T>(addToBackStack ? NavParams.AddToStack : default(NavParams), transitionStyle, inflateBundle, animated);
 
 			if (activity != null && activity.IsFinishing)
 				return;
@@ -283,7 +284,7 @@ namespace SolmeTix.Extended.Android
 			if (atvt == null)
 			{
 				// Without the target alive, the new page is started and the current screen closed.
-				this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : NavParams.ExistingInstance, null, inflateBundle, animated);
+				this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : default(NavParams), null, inflateBundle, animated);
 
 				if (current != null && !current.IsFinishing)
 					current.Finish();
@@ -293,7 +294,9 @@ namespace SolmeTix.Extended.Android
 
 			var prevActivities = BindableApplication.GetActivitiesAfterOf(atvt);
 
-			this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : NavParams.ExistingInstance, null, inflateBundle, animated);
+			// A current screen above the target is finished below, so only the target itself may be
+			// reused.
+			this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : prevActivities.Contains(current) ? default(NavParams) : NavParams.ExistingInstance, null, inflateBundle, animated);
 
 			for (int i = 0; i < prevActivities.Length; i++)
 			{

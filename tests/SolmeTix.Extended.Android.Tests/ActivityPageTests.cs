@@ -69,6 +69,13 @@ public class ActProbeApp : ExampleApplication, IAndroidPermissionHandler, INavSt
     public void StylizeDialogFragmentAppearance(Activity activity, TransitionStyle style, BindableDialogFragment dialogFragment) { }
 }
 
+// Shows page_actprobe but creates no view model on create.
+public class UnboundProbeActivity : BindableActivity
+{
+    public UnboundProbeActivity() => ShouldBindOnCreate = false;
+    public override Type ProvidedViewModelType => typeof(ActProbePageVM);
+}
+
 public class ActivityPageTests : DeviceTest
 {
     internal static IGlobalNavigationManager Nav => Service<IGlobalNavigationManager>.GetInstance();
@@ -220,6 +227,17 @@ public class ActivityNavigationTests : DeviceTest
     }
 
     [Fact]
+    public void ExistingInstanceStartsThePageOverOneWhoseViewModelIsNotCreatedYet()
+    {
+        StartApp(typeof(UnboundProbeActivity));
+
+        Nav.ShowView<ActProbePageVM>(NavParams.ExistingInstance, inflateBundle: b => b.SetString("S", "new"));
+
+        Assert.Equal(2, Device.Activities.Count);
+        Assert.Equal("new", Probe.Note.Text);
+    }
+
+    [Fact]
     public void ClearStackAndCreateLeavesOnlyTheNewPageAndTheStyleGoesToTheService()
     {
         var app = new ActProbeApp();
@@ -280,6 +298,27 @@ public class ActivityNavigationTests : DeviceTest
         Nav.ShowView<DetailsPageVM>();
         Nav.GoBackToRoot();
         Assert.Equal("Main", Pages);
+    }
+
+    [Fact]
+    public void GoingBackFromAPageOfTheNewTypeWithoutTheStackShowsTheNewPageAnew()
+    {
+        StartApp();
+        Nav.ShowView<ActProbePageVM>();
+        var old = Probe;
+
+        Nav.GoBackAndShowView<ActProbePageVM>(false, inflateBundle: b => b.SetString("S", "a"));
+        Assert.Equal("Main ActProbe", Pages);
+        Assert.NotSame(old, Probe);
+        Assert.Equal("a", Probe.Note.Text);
+        Nav.ShowView<DetailsPageVM>();
+        Nav.ShowView<ActProbePageVM>();
+        Nav.GoBackToAndShowView<MainPageVM, ActProbePageVM>(false, inflateBundle: b => b.SetString("S", "b"));
+        Assert.Equal("Main ActProbe", Pages);
+        Assert.Equal("b", Probe.Note.Text);
+        Nav.GoBackToAndShowView<ActProbePageVM, ActProbePageVM>(false, inflateBundle: b => b.SetString("S", "c"));
+        Assert.Equal("Main ActProbe", Pages);
+        Assert.Equal("pass c0 bound", Probe.Calls.Last());
     }
 
     [Fact]
