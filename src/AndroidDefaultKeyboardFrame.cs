@@ -151,8 +151,8 @@ public class AndroidDefaultKeyboardFrame : Frame, IKeyboardFrame
                 return false;
             }
 
-            return _lastHardKeyboardState == HardKeyboardHidden.Yes
-                   || _lastSoftKeyboardState == KeyboardHidden.Yes;
+            return _lastHardKeyboardState == HardKeyboardHidden.No
+                   || _lastSoftKeyboardState == KeyboardHidden.No;
         }
         set
         {

@@ -495,7 +495,7 @@ namespace SolmeTix.Extended.Android
 
         /// <summary>
         /// Runs on every layout pass, even when nothing changed. Example: root height 2000 and
-        /// visible bottom 1600 give a diff of 400, above 300 (15%), so Yes is raised.
+        /// visible bottom 1600 give a diff of 400, above 300 (15%), so No (not hidden) is raised.
         /// </summary>
         public virtual void OnGlobalLayout()
         {
@@ -511,7 +511,7 @@ namespace SolmeTix.Extended.Android
 
             int heightDiff = view.RootView.Height - r.Bottom;
 
-            SoftKeyboardStateChanged?.Invoke(heightDiff > view.RootView.Height * 0.15 ? KeyboardHidden.Yes : KeyboardHidden.No);
+            SoftKeyboardStateChanged?.Invoke(heightDiff > view.RootView.Height * 0.15 ? KeyboardHidden.No : KeyboardHidden.Yes);
         }
 
         /// <summary>

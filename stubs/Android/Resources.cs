@@ -94,7 +94,7 @@ namespace Android.Util
 
 namespace Android.Content.Res
 {
-    public enum HardKeyboardHidden { Yes = 2 }
+    public enum HardKeyboardHidden { No = 1, Yes = 2 }
     public enum KeyboardHidden { No = 1, Yes = 2 }
 
     [Register("android.content.res.Configuration")]

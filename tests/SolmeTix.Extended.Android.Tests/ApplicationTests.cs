@@ -4,6 +4,7 @@ using Stopwatch = System.Diagnostics.Stopwatch;
 using System.Threading;
 using Android.App;
 using Android.Content;
+using Android.Content.Res;
 using Android.Host;
 using Android.Widget;
 using ExampleApp;
@@ -139,19 +140,29 @@ public class ApplicationTests : DeviceTest
     }
 
     [Fact]
-    public void SoftKeyboardCountsAsEditingOnlyAboveFifteenPercentOfTheRootView()
+    public void SoftKeyboardAboveFifteenPercentOfTheRootViewOrAnExposedHardKeyboardCountsAsEditing()
     {
         var (keyboard, viewModel) = StartKeyboardPage();
+        var activity = (AppKeyboardActivity)Device.TopActivity;
+        var states = new List<KeyboardHidden>();
+        activity.SoftKeyboardStateChanged += states.Add;
 
         Device.KeyboardHeight = 289;
         keyboard.FocusedFrame = viewModel.Name;
         Device.RunPending();
         Assert.True(keyboard.Editing);
+        Assert.Equal(KeyboardHidden.No, states[^1]);
         keyboard.Editing = false;
         Device.KeyboardHeight = 288;
         keyboard.FocusedFrame = viewModel.Name;
         Device.RunPending();
         Assert.True(Device.SoftKeyboardShown);
+        Assert.False(keyboard.Editing);
+        Assert.Equal(KeyboardHidden.Yes, states[^1]);
+
+        activity.OnConfigurationChanged(new Configuration { HardKeyboardHidden = HardKeyboardHidden.No });
+        Assert.True(keyboard.Editing);
+        activity.OnConfigurationChanged(new Configuration { HardKeyboardHidden = HardKeyboardHidden.Yes });
         Assert.False(keyboard.Editing);
     }
 
