@@ -16,7 +16,7 @@ namespace SolmeTix.Extended.Android
 		/// activity's. Lookups and pops must use the same manager.
 		/// </summary>
 		private FragmentManager FragmentManager
-			=> DialogFragment.ParentFragment?.ChildFragmentManager ?? Activity.SupportFragmentManager;
+			=> DialogFragment.ParentFragment?.ChildFragmentManager ?? DialogFragment.Activity.SupportFragmentManager;
 
         private BindableDialogFragment PresentedFragment
         {

@@ -10,11 +10,10 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
 {
     /// <summary>
     /// Nested fragments navigate inside the parent's child manager; a top-level fragment falls back
-    /// to the activity's manager, which requires Activity to be a FragmentActivity or the cast
-    /// throws.
+    /// to its host activity's manager, bindable or not.
     /// </summary>
     private FragmentManager FragmentManager => Fragment.ParentFragment?.ChildFragmentManager
-        ?? ((FragmentActivity)Activity).SupportFragmentManager;
+        ?? Fragment.Activity.SupportFragmentManager;
 
     private BindableFragment PresentedFragment
     {
@@ -79,9 +78,9 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
         var fragmentManager = FragmentManager;
         var fragment = fragmentManager.FindFragmentById(containerId) as BindableFragment;
 
-        // fragment is null when the container is empty, so NotOpenTwice then throws on ViewModel.
+        // fragment is null when the container is empty or holds a non-bindable fragment.
         if (navParams.HasFlag(NavParams.NotOpenTwice) &&
-            fragment.ViewModel.GetType() == typeof(T))
+            fragment?.ViewModel.GetType() == typeof(T))
         {
             return;
         }
@@ -100,7 +99,10 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
         
         // The old page is hidden, not removed, so popping the entry restores it with its view
         // state intact.
-        transaction.Hide(fragment);
+        if (fragment != null)
+        {
+            transaction.Hide(fragment);
+        }
         
         // This pop is asynchronous and separate from the transaction, so it is queued ahead of the
         // commit and removes the previous entry rather than the new one.
@@ -373,14 +375,14 @@ public class FragmentNavigationManagerExtention : FragmentExtension, INavigation
 
         if (parent.BackStackEntryCount > 0)
         {
-            // The pop is asynchronous, so the lookup below can still find the page being closed
-            // rather than the one revealed.
-            parent.PopBackStack();
+            // The pop runs at once, so the lookup below finds the page revealed rather than the one
+            // being closed.
+            parent.PopBackStackImmediate();
         }
 
         var id = fragment.Container.Id;
 
-        var parentFragment = FragmentManager.FindFragmentById(id) as BindableFragment;
+        var parentFragment = parent.FindFragmentById(id) as BindableFragment;
 
         if (parentFragment == null || inflateBundle == null)
         {

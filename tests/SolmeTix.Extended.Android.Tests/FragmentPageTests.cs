@@ -274,11 +274,46 @@ public class FragmentPageTests : DeviceTest
         Go(page, n => n.ShowView<FragPageVM>());
         var parent = (FragFragment)root.ChildFragmentManager.FindFragmentById(Id("frag_inner"));
 
-        Go(AddChild(parent), n => n.Close());
+        Go(AddChild(parent), n => n.Close(b => b.SetInt32("N", 5)));
 
         Assert.Equal(0, root.ChildFragmentManager.BackStackEntryCount);
         Assert.Same(page, root.ChildFragmentManager.FindFragmentById(Id("frag_inner")));
         Assert.Null(parent.ViewModel.NavigationManager);
+        Assert.Equal(5, page.ViewModel.Returned.GetInt32("N"));
+    }
+
+    [Fact]
+    public void ShowViewOverAPlainFragmentInTheContainerAddsThePage()
+    {
+        var root = Start();
+        Fm.BeginTransaction().Add(Id("frag_container"), new Fragment()).Commit();
+        Device.RunPending();
+
+        Go(root, n => n.ShowView<DetailsPageVM>(NavParams.NotOpenTwice | NavParams.OnCloseCurrent));
+
+        Assert.IsType<DetailsPageVM>(Top.ViewModel);
+        Assert.Equal(1, Fm.BackStackEntryCount);
+    }
+
+    [Fact]
+    public void PagesOnAPlainHostNavigateInItsFragmentManager()
+    {
+        StartApp(typeof(PlainHostActivity));
+        var host = (AndroidX.AppCompat.App.AppCompatActivity)Device.TopActivity;
+        var page = new BindableFragment<FragPageVM>();
+        var dialog = new BindableDialogFragment<MainPageVM>();
+        host.SupportFragmentManager.BeginTransaction().Add(7, page, "f").Commit();
+        dialog.Show(host.SupportFragmentManager, "Main");
+        Device.RunPending();
+
+        Go(page, n => n.ShowView<DetailsPageVM>());
+        var nav = dialog.ViewModel.NavigationManager;
+        Assert.Equal((1, dialog), (nav.ViewsCount, nav.FindView<MainPageVM>()));
+        nav.GoBack();
+        Device.RunPending();
+
+        Assert.Null(Device.ShownDialog);
+        Assert.IsType<DetailsPageVM>(((BindableFragment)host.SupportFragmentManager.FindFragmentById(7)).ViewModel);
     }
 
     [Fact]
