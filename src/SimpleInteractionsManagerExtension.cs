@@ -15,7 +15,7 @@ namespace SolmeTix.Extended.Android
 	{
 		public INotification<NotificationResult> AskUser(string message, string title = null, string cancelButtonTitle = null, string acceptButtonTitle = null)
 		{
-			var notification = new NotificationShell<NotificationResult>(NotificationResult.Positive);
+			var notification = new NotificationShell<NotificationResult>(NotificationResult.Canceled);
 
 			global::Android.App.Activity activity = this.Context as global::Android.App.Activity;
 

@@ -39,11 +39,12 @@ namespace SolmeTix
 
 namespace SolmeTix.Extended.Core
 {
+    // Canceled first: a dialog dismissed without an answer gives default(NotificationResult).
     public enum NotificationResult
     {
+        Canceled,
         Positive,
         Negative,
-        Canceled,
     }
 
     // Callers await the result; Close ends the notification early.

@@ -128,8 +128,8 @@ public class InteractionTests : DeviceTest
         answered.Close();
 
         Assert.Null(Device.ShownDialog);
-        Assert.Equal(NotificationResult.Positive, Done(closed));
-        Assert.Equal(NotificationResult.Positive, Done(dismissed));
+        Assert.Equal(NotificationResult.Canceled, Done(closed));
+        Assert.Equal(NotificationResult.Canceled, Done(dismissed));
         Assert.True(Done(answered));
     }
 

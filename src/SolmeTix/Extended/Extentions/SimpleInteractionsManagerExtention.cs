@@ -23,7 +23,7 @@ namespace SolmeTix.Extended.Extentions
                 .SetMessage(message)
                 .SetIcon(global::Android.Resource.Drawable.IcDialogAlert)
                 .SetPositiveButton(acceptButtonTitle ?? Context.Resources.GetString(global::Android.Resource.String.Yes), (s, e) => notification.Awaiter.TrySetResult(NotificationResult.Ok))
-                .SetNegativeButton(cancelButtonTitle ?? Context.Resources.GetString(global::Android.Resource.String.No), (s, e) => notification.Awaiter.TrySetResult(NotificationResult.Ok))
+                .SetNegativeButton(cancelButtonTitle ?? Context.Resources.GetString(global::Android.Resource.String.No), (s, e) => notification.Awaiter.TrySetResult(NotificationResult.Cancel))
                 .Create();
 
             // SUPER imoortant to make all sequence run smooth
