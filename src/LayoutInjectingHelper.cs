@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -10,7 +10,7 @@ namespace SolmeTix.Extended.Android {
 
     public static class LayoutInjectingHelper {
 
-        private static Dictionary<int, byte[]> _injectedLayouts;
+        private static ConcurrentDictionary<int, byte[]> _injectedLayouts;
         private static UdpClient _client;
 
 
@@ -18,13 +18,14 @@ namespace SolmeTix.Extended.Android {
 
 
         public static void RemoveInjection(int id) {
-            _injectedLayouts?.Remove(id);
+            _injectedLayouts?.TryRemove(id, out _);
         }
 
 
         public static void StartListening(int port = 10015) {
-            _injectedLayouts = new Dictionary<int, byte[]>();
-            _client = new UdpClient(port);
+            _injectedLayouts = new ConcurrentDictionary<int, byte[]>();
+            // Only datagrams sent from this device are received.
+            _client = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
             _client.BeginReceive(OnReceived, null);
         }
 
