@@ -168,7 +168,7 @@ namespace SolmeTix.Extended.Android
 
         public void BindVM(Bundle savedInstanceState = null)
         {
-            var viewModel = ViewModel ?? (ViewModel = CreateViewModel());
+            var viewModel = ViewModel ?? (_viewModel = CreateViewModel());
 
             // Already bound, as when the view is recreated while the fragment stays bound:
             // controls are rebound to the current view and saved state is restored, but arguments

@@ -62,8 +62,8 @@ public class ExtendedLayoutInflater : LayoutInflater,
     public override View? OnCreateView(Context viewContext, View? parent, string? name, IAttributeSet? attrs)
     {
         var view = CreateCustomViewInternal(parent, null, RestoreName(name), viewContext, attrs);
-        LayoutAttributesHelper.ObtainBindingAttributes(view, Context!, attrs);
-        LayoutAttributesHelper.ObtainCustomAttributes(view, Context!, attrs);
+        LayoutAttributesHelper.ObtainBindingAttributes(view, viewContext, attrs);
+        LayoutAttributesHelper.ObtainCustomAttributes(view, viewContext, attrs);
 
         return view;
     }
