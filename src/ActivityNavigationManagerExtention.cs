@@ -52,9 +52,9 @@ namespace SolmeTix.Extended.Android
 
 		public void GoBackTo<T>(string vmTag = null, Action<IPageVMBundle> inflateBundle = null, bool animated = true) where T : ExtendedPageVM
 		{
-			var atvt = this.FindActivity<T>(vmTag);
+			var target = this.FindActivity<T>(vmTag);
 
-			if (atvt == null)
+			if (target == null)
 			{
 				// With no matching screen alive, one is started; ExistingInstance reuses the
 				// current activity if it already hosts T.
@@ -63,10 +63,10 @@ namespace SolmeTix.Extended.Android
 				return;
 			}
 
-			var instance = atvt.ViewModel as T;
+			var instance = target.ViewModel as T;
 			// Every activity above the target is finished so the target becomes the top screen
 			// again.
-			var prevActivities = BindableApplication.GetActivitiesAfterOf(atvt);
+			var prevActivities = BindableApplication.GetActivitiesAfterOf(target);
 
 			if (!prevActivities.IsNullOrEmpty())
 			{
@@ -84,7 +84,7 @@ namespace SolmeTix.Extended.Android
 			// result.
 			if (inflateBundle != null)
 			{
-				(instance as ExtendedPageVM).ReturnArguments(destBundle);
+				instance.ReturnArguments(destBundle);
 			}
 		}
 
@@ -200,13 +200,13 @@ namespace SolmeTix.Extended.Android
 
 			var bundle = BundleHelper.SetupIntent(intent, inflateBundle);
 
-			var currentAs = current as BindableActivity;
+			var bindableCurrent = current as BindableActivity;
 			// With ExistingInstance and a current screen whose view model is exactly T, arguments
 			// are passed to it and no activity is started.
-			if (navParams.HasFlag(NavParams.ExistingInstance) && currentAs != null
-				&& currentAs.ViewModel?.GetType() == type)
+			if (navParams.HasFlag(NavParams.ExistingInstance) && bindableCurrent != null
+				&& bindableCurrent.ViewModel?.GetType() == type)
 			{
-				currentAs.ViewModel.PassArguments(bundle);
+				bindableCurrent.ViewModel.PassArguments(bundle);
 				return;
 			}
 
@@ -221,7 +221,7 @@ namespace SolmeTix.Extended.Android
 				intent.AddFlags(ActivityFlags.NoAnimation);
 
 			// The hosting activity reads this extra to know which view model type to create.
-			intent.PutExtra("@ProvidedViewModelType", type.AssemblyQualifiedName);
+			intent.PutExtra(BindableActivity.ProvidedViewModelTypeKey, type.AssemblyQualifiedName);
 
 			Bundle options = new Bundle();
 
@@ -236,9 +236,9 @@ namespace SolmeTix.Extended.Android
 				// The request code is taken from the type name's hash, masked to 16 bits because
 				// startActivityForResult accepts only the low 16 bits; for example a hash of
 				// 0x12345678 gives 0x5678.
-				var response = typeof(T).AssemblyQualifiedName.GetHashCode() & 0xffff;
+				var requestCode = typeof(T).AssemblyQualifiedName.GetHashCode() & 0xffff;
 
-				current.StartActivityForResult(intent, response, options);
+				current.StartActivityForResult(intent, requestCode, options);
 			}
 		}
 
@@ -247,18 +247,18 @@ namespace SolmeTix.Extended.Android
 		{
 			var current = BindableApplication.FirstAliveActivity as AndroidX.AppCompat.App.AppCompatActivity ?? throw new Exception("There is no any created Activities (global::Android.Support.V7.App.AppCompatActivity) to ensure the navigation call");
 
-			var id = (AndroidPageHelper.InstantiateDialogFragment<T>() as BindableDialogFragment<T>) ?? new BindableDialogFragment<T>();
+			var dialog = (AndroidPageHelper.InstantiateDialogFragment<T>() as BindableDialogFragment<T>) ?? new BindableDialogFragment<T>();
 
-			id.Arguments = BundleHelper.CreateAndroidBundle(inflateBundle);
+			dialog.Arguments = BundleHelper.CreateAndroidBundle(inflateBundle);
 
-			id.SetStyle(AndroidX.Fragment.App.DialogFragment.StyleNoTitle, Resource.Style.Theme_AppCompat_Dialog);
-			id.ShowsDialog = true;
-			id.Cancelable = true;
+			dialog.SetStyle(AndroidX.Fragment.App.DialogFragment.StyleNoTitle, Resource.Style.Theme_AppCompat_Dialog);
+			dialog.ShowsDialog = true;
+			dialog.Cancelable = true;
 
 			if (transitionStyle != null)
-				this.NavStylizationService.StylizeDialogFragmentAppearance(current, transitionStyle, id);
+				this.NavStylizationService.StylizeDialogFragmentAppearance(current, transitionStyle, dialog);
 
-			id.Show(current.SupportFragmentManager, SolmeTix.Extended.Core.PageHelper.GetPageViewModelName<T>());
+			dialog.Show(current.SupportFragmentManager, SolmeTix.Extended.Core.PageHelper.GetPageViewModelName<T>());
 		}
 
 		public void GoBackAndShowView<T>(bool addToBackStack, TransitionStyle transitionStyle = null, Action<IPageVMBundle> inflateBundle = null, bool animated = true)
@@ -279,9 +279,9 @@ namespace SolmeTix.Extended.Android
 			where NEW_PAGE_TYPE : ExtendedPageVM, new()
 		{
 			var current = BindableApplication.FirstAliveActivity;
-			var atvt = this.FindActivity<BACK_TYPE>(vmTag);
+			var target = this.FindActivity<BACK_TYPE>(vmTag);
 
-			if (atvt == null)
+			if (target == null)
 			{
 				// Without the target alive, the new page is started and the current screen closed.
 				this.StartActivity<NEW_PAGE_TYPE>(addToBackStack ? NavParams.AddToStack : default(NavParams), null, inflateBundle, animated);
@@ -292,7 +292,7 @@ namespace SolmeTix.Extended.Android
 				return;
 			}
 
-			var prevActivities = BindableApplication.GetActivitiesAfterOf(atvt);
+			var prevActivities = BindableApplication.GetActivitiesAfterOf(target);
 
 			// A current screen above the target is finished below, so only the target itself may be
 			// reused.
@@ -318,7 +318,6 @@ namespace SolmeTix.Extended.Android
 		{
 			var all = BindableApplication.AliveActivities;
 
-			var vmType = PageHelper.GetPageViewModelName<T>();
 			var neededType = typeof(T);
 			var isAnyTag = string.IsNullOrWhiteSpace(vmTag);
 
@@ -327,16 +326,16 @@ namespace SolmeTix.Extended.Android
 				// Searches from the newest activity down, so the topmost match is returned.
 				for (int i = all.Count - 1; i >= 0; i--)
 				{
-					var atv = all[i] as BindableActivity;
+					var activity = all[i] as BindableActivity;
 
-					if (atv == null)
+					if (activity == null)
 						continue;
 
 					// Matching on ProvidedViewModelType also finds an activity whose view model is
 					// not yet created.
-					if (atv.ViewModel is T || atv.ProvidedViewModelType == neededType)
+					if (activity.ViewModel is T || activity.ProvidedViewModelType == neededType)
 					{
-						return atv;
+						return activity;
 					}
 				}
 
@@ -346,17 +345,17 @@ namespace SolmeTix.Extended.Android
 			{
 				for (int i = all.Count - 1; i >= 0; i--)
 				{
-					var atv = all[i] as BindableActivity;
+					var activity = all[i] as BindableActivity;
 
-					if (atv == null)
+					if (activity == null)
 						continue;
 
-					if (atv.ViewModel is T)
+					if (activity.ViewModel is T)
 					{
 						// With a tag, only created view models can match, and the tag must be
 						// equal.
-						if (atv.ViewModel?.Tag == vmTag)
-							return atv;
+						if (activity.ViewModel?.Tag == vmTag)
+							return activity;
 					}
 				}
 
@@ -389,7 +388,7 @@ namespace SolmeTix.Extended.Android
 				if (!animated)
 					intent.AddFlags(ActivityFlags.NoAnimation);
 
-				intent.PutExtra("@ProvidedViewModelType", type.AssemblyQualifiedName);
+				intent.PutExtra(BindableActivity.ProvidedViewModelTypeKey, type.AssemblyQualifiedName);
 
 				// All intents share one options bundle, so each stylization writes into the same
 				// options.
