@@ -58,7 +58,7 @@ namespace SolmeTix.Extended.Android
         public static BindableFragment InstantiatePageFragment<T>() where T : ExtendedPageVM => InstantiatePageFragment(typeof(T).Name);
         public static BindableDialogFragment InstantiateDialogFragment<T>() where T : ExtendedPageVM => InstantiateDialogFragment(typeof(T).Name);
 
-        public static BindableFragment InstantiatePageFragment(Type viewModeType) => InstantiatePageFragment(viewModeType.Name);
+        public static BindableFragment InstantiatePageFragment(Type viewModelType) => InstantiatePageFragment(viewModelType.Name);
 
         public static BindableView InstantiateHeaderView(Object pageView, Context context, string name)
         {
@@ -116,14 +116,14 @@ namespace SolmeTix.Extended.Android
 
         public static int GetItemLayoutId<T>(this Context context) where T : ExtendedItemVM => context.GetLayoutId(GetItemLayoutName<T>());
         public static int GetHeaderViewLayoutId(this Context context, string modelName) => context.GetLayoutId(GetHeaderViewLayoutName(modelName));
-        public static int GetFooterViewLayoutId(this Context context, string modelName) => context.GetLayoutId(GeFooterViewLayoutName(modelName));
+        public static int GetFooterViewLayoutId(this Context context, string modelName) => context.GetLayoutId(GetFooterViewLayoutName(modelName));
 
         /// <summary>
         /// The header and footer names are built from the raw model name, for example "Main"
         /// becomes "header_main".
         /// </summary>
         private static string GetHeaderViewLayoutName(string modelName) => "header_" + modelName.ToLowerInvariant();
-        private static string GeFooterViewLayoutName(string modelName) => "footer_" + modelName.ToLowerInvariant();
+        private static string GetFooterViewLayoutName(string modelName) => "footer_" + modelName.ToLowerInvariant();
 
         public static int GetItemLayoutId(this Context context, string modelName) => context.GetLayoutId(GetItemLayoutName(modelName));
         public static int GetItemLayoutId(this Context context, Type type) => context.GetLayoutId(GetItemLayoutName(type));

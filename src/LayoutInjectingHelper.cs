@@ -31,8 +31,8 @@ namespace SolmeTix.Extended.Android {
 
         private static void OnReceived(IAsyncResult result) {
 
-            IPEndPoint ipendpoint = null;
-            byte[] content = _client.EndReceive(result, ref ipendpoint);
+            IPEndPoint remoteEndPoint = null;
+            byte[] content = _client.EndReceive(result, ref remoteEndPoint);
 
             var resultString = Encoding.UTF8.GetString(content);
             var sepIndex = resultString.IndexOf('#');

@@ -396,19 +396,19 @@ namespace SolmeTix.Extended.Android
                 parser = _context.Resources.GetLayout(menuRes);
                 global::Android.Util.IAttributeSet attrs = global::Android.Util.Xml.AsAttributeSet(parser);
 
-                using (var a = this._context.Resources.ObtainAttributes(attrs, Resource.Styleable.MenuItem))
+                using (var itemAttributes = this._context.Resources.ObtainAttributes(attrs, Resource.Styleable.MenuItem))
                 {
-                    using (var bind = _context.Resources.ObtainAttributes(attrs, Resource.Styleable.SolmeTix))
+                    using (var bindingAttributes = _context.Resources.ObtainAttributes(attrs, Resource.Styleable.SolmeTix))
                     {
-                        if (bind.HasValue(Resource.Styleable.SolmeTix_BindFrame))
+                        if (bindingAttributes.HasValue(Resource.Styleable.SolmeTix_BindFrame))
                         {
                             var value = new global::Android.Util.TypedValue();
-                            bind.GetValue(Resource.Styleable.SolmeTix_BindFrame, value);
+                            bindingAttributes.GetValue(Resource.Styleable.SolmeTix_BindFrame, value);
                         }
             
-                        bind.Recycle();
+                        bindingAttributes.Recycle();
                     }
-                    a.Recycle();
+                    itemAttributes.Recycle();
                 }
             }
             catch (global::Org.XmlPull.V1.XmlPullParserException e) {

@@ -5,14 +5,14 @@ namespace SolmeTix.Extended.Android.LayoutBinding
     public class ExtendedDateTimePickerAdapter : IDateTimePickerAdapter
     {
         private DateTimeFrame _frame;
-        private int? dateTimePikerStyle;
+        private int? _dateTimePickerStyle;
 
         public ExtendedDateTimePickerAdapter(DateTimeFrame frame, BindingParameters @params)
         {
             _frame = frame;
             // The style is read once here, so later changes to the binding parameters do not reach
             // this adapter.
-            dateTimePikerStyle = @params.DateTimePickerStyle;
+            _dateTimePickerStyle = @params.DateTimePickerStyle;
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace SolmeTix.Extended.Android.LayoutBinding
         /// </summary>
         public int? GetPickerTheme()
         {
-            return dateTimePikerStyle;
+            return _dateTimePickerStyle;
         }
     }
 }

@@ -16,16 +16,16 @@ public class ExtendedSpinnerAdapter: BaseAdapter<ISelectorOption>
 {
     private ISelectorFrame _frame;
     private Activity _context;
-    private int? _selectorLayoytId;
-    private int? _selectorItemLayoytId;
+    private int? _selectorLayoutId;
+    private int? _selectorItemLayoutId;
     
     public ExtendedSpinnerAdapter(ISelectorFrame frame, Activity context, BindingParameters @params)
     {
         _frame = frame;
         _context = context;
 
-        _selectorLayoytId = @params.SelectorLayoutId;
-        _selectorItemLayoytId = @params.SelectorItemLayoutId;
+        _selectorLayoutId = @params.SelectorLayoutId;
+        _selectorItemLayoutId = @params.SelectorItemLayoutId;
     }
 
     public override long GetItemId(int position)
@@ -59,9 +59,9 @@ public class ExtendedSpinnerAdapter: BaseAdapter<ISelectorOption>
         if (result == null)
         {
             // Without a configured layout a built-in default is inflated and a warning is logged.
-            if (_selectorLayoytId.HasValue) 
+            if (_selectorLayoutId.HasValue) 
             {
-                result = _context.LayoutInflater.Inflate(_selectorLayoytId.Value, null);
+                result = _context.LayoutInflater.Inflate(_selectorLayoutId.Value, null);
             }else
             { 
                 Log.Warn("Для Spinner использован View по умолчанию. Проверте, что указан SpinnerLayout"); 
@@ -83,9 +83,9 @@ public class ExtendedSpinnerAdapter: BaseAdapter<ISelectorOption>
         View result = convertView;
         if (result == null)
         {
-            if (_selectorItemLayoytId.HasValue) 
+            if (_selectorItemLayoutId.HasValue) 
             { 
-                result = _context.LayoutInflater.Inflate(_selectorItemLayoytId.Value, null);
+                result = _context.LayoutInflater.Inflate(_selectorItemLayoutId.Value, null);
             }else
             { 
                 Log.Warn("Для элемента Spinner использован View по умолчанию. Проверте, что указан SpinnerItemLayout"); 
