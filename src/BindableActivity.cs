@@ -255,7 +255,7 @@ namespace SolmeTix.Extended.Android
 
                     if (itemId != 0 && !frameName.IsNullOrWhiteSpace() && ViewModel != null)
                     {
-                        BindMenuItem(menu, itemId, (object)ViewModel.GetSubFrameByName(frameName));
+                        BindMenuItem(menu, itemId, ViewModel.GetSubFrameByName(frameName));
                     }
                 }
             }

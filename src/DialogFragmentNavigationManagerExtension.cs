@@ -22,8 +22,7 @@ namespace SolmeTix.Extended.Android
         {
             get
             {
-				var foundResourceId = DialogFragment.Id;
-				return FragmentManager.FindFragmentById(foundResourceId) as BindableDialogFragment;
+				return FragmentManager.FindFragmentById(DialogFragment.Id) as BindableDialogFragment;
             }
         }
 

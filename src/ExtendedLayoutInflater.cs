@@ -104,7 +104,7 @@ public class ExtendedLayoutInflater : LayoutInflater,
                 // On API P and below, the framework CreateView passes its own mConstructorArgs to
                 // the view constructor, so slot 0 is swapped for viewContext here and put back in
                 // the finally block.
-                if ((int)global::Android.OS.Build.VERSION.SdkInt <= (int)global::Android.OS.BuildVersionCodes.P)
+                if (global::Android.OS.Build.VERSION.SdkInt <= global::Android.OS.BuildVersionCodes.P)
                 {
                     // The reflected field handle is looked up once per inflater and reused on
                     // later calls.
@@ -128,7 +128,7 @@ public class ExtendedLayoutInflater : LayoutInflater,
                 {
                     // Newer versions take the context as an argument, so the field swap is needed
                     // only on P and below.
-                    if ((int)global::Android.OS.Build.VERSION.SdkInt > (int)global::Android.OS.BuildVersionCodes.P)
+                    if (global::Android.OS.Build.VERSION.SdkInt > global::Android.OS.BuildVersionCodes.P)
                         view = CreateView(viewContext, name, null, attrs);
                     else
                         view = CreateView(name, null, attrs);
@@ -138,7 +138,7 @@ public class ExtendedLayoutInflater : LayoutInflater,
                 {
                     // Restoring the saved context keeps later inflations from using this view's
                     // context.
-                    if ((int)global::Android.OS.Build.VERSION.SdkInt <= (int)global::Android.OS.BuildVersionCodes.P)
+                    if (global::Android.OS.Build.VERSION.SdkInt <= global::Android.OS.BuildVersionCodes.P)
                     {
                         constructorArgsCache![0] = lastContext;
                         _constructorArgs!.Set(this, constructorArgsCache);

@@ -14,12 +14,12 @@ public static class AndroidLayoutHelper
     {
         // Divides by the display density. For example, 300 px at density 2.0 gives 150 dp.
         // Application.Context must already be set when this is called.
-        return (float)px / Application.Context.Resources.DisplayMetrics.Density;
+        return px / Application.Context.Resources.DisplayMetrics.Density;
     }
 
     public static float PxToDp(this float px)
     {
-        return (float)px / Application.Context.Resources.DisplayMetrics.Density;
+        return px / Application.Context.Resources.DisplayMetrics.Density;
     }
 
     public static float DpToPx(this float dp)
