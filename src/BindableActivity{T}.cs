@@ -42,7 +42,7 @@ public abstract class BindableActivity<T> : BindableActivity
 	}
 
 	/// <summary>
-	/// When overrifed will bind the page to the viewmodel.
+	/// When overridden, binds the page to the viewmodel.
 	/// </summary>
 	/// <param name="viewModel">Viewmodel to be bound.</param>
 	protected virtual void BindViewModel(T viewModel)

@@ -18,7 +18,7 @@ using Java.Lang;
 namespace SolmeTix.Extended.Android
 {
     /// <summary>
-    /// Provides <see cref="DialogFragment"/> that dynamically generates from a xml file. The _viewModel
+    /// Provides <see cref="DialogFragment"/> that dynamically generates from a xml file. The view model
     /// must have the <see cref="PageViewAttribute"/>.
     /// </summary>
     [PageView]
@@ -49,13 +49,13 @@ namespace SolmeTix.Extended.Android
         public bool IsViewReady { get; private set; }
 
         /// <summary>
-        /// The type of the _viewModel.
+        /// The type of the view model.
         /// </summary>
         public virtual Type ProvidedViewModelType { get; set; }
 
         public Toolbar ToolBar => _toolBar;
         /// <summary>
-        /// The instance of the _viewModel.
+        /// The instance of the view model.
         /// </summary>
         public virtual ExtendedPageVM ViewModel
         {
@@ -71,7 +71,7 @@ namespace SolmeTix.Extended.Android
 
                 if (_viewModel != null && IsViewReady)
                 {
-                    // Old _viewModel should be clear.
+                    // The old view model should be clear.
                     UnBindVM();
                 }
 

@@ -18,7 +18,7 @@ using Java.Lang;
 namespace SolmeTix.Extended.Android
 {
     /// <summary>
-    /// Provides <see cref="AndroidX.Fragment.App.Fragment"/> that dynamically generates from a xml file. The _viewModel
+    /// Provides <see cref="AndroidX.Fragment.App.Fragment"/> that dynamically generates from a xml file. The view model
     /// must have the <see cref="PageViewAttribute"/>.
     /// </summary>
     [PageView]
@@ -50,7 +50,7 @@ namespace SolmeTix.Extended.Android
         public bool IsViewReady { get; private set; }
 
         /// <summary>
-        /// The type of the _viewModel.
+        /// The type of the view model.
         /// </summary>
         public virtual Type ProvidedViewModelType { get; set; }
 
@@ -62,7 +62,7 @@ namespace SolmeTix.Extended.Android
 
         public Toolbar ToolBar => _toolBar;
         /// <summary>
-        /// The instance of the _viewModel.
+        /// The instance of the view model.
         /// </summary>
         public virtual ExtendedPageVM ViewModel
         {
@@ -78,7 +78,7 @@ namespace SolmeTix.Extended.Android
 
                 if (_viewModel != null && IsViewReady)
                 {
-                    // Old _viewModel should be clear.
+                    // The old view model should be clear.
                     UnBindVM();
                 }
 
